@@ -101,7 +101,7 @@ namespace MyCoolMod
             LoadBuffIcon();
 
             // Patching runs after config binding, because patched code reads these entries.
-            Harmony.CreateAndPatchAll(System.Reflection.Assembly.GetExecutingAssembly());
+            new Harmony("com.norsavan.hornofheimdall").PatchAll(System.Reflection.Assembly.GetExecutingAssembly());
             HornCreator.Init();
 
             Logger.LogInfo("Рог Хеймдалля загружен!");
