@@ -30,7 +30,7 @@ namespace MyCoolMod
             // Навигационный — звук рога, зовёт союзников
             Configs[HornSignalType.Navigation] = new HornSignalConfig
             {
-                Name = "Сигнальный зов",
+                Name = Loc.GetRaw("signal_navigation_name"),
                 Radius = MyMod.NavRadius.Value,
                 Cooldown = MyMod.NavCooldown.Value,
                 DurabilityCost = MyMod.NavDurabilityCost.Value,
@@ -42,15 +42,15 @@ namespace MyCoolMod
                 AffectsAllies = true,
                 EnemyScareRadius = 0f,
                 Emote = "cheer",
-                ActivateMessage = "Сигнальный зов!",
-                HeardMessage = "Слышен рог! ({0}м) [Нажми {1} чтобы ответить]",
-                ReplyMessage = "Ответный сигнал!"
+                ActivateMessage = Loc.GetRaw("activate_navigation"),
+                HeardMessage = Loc.GetRaw("heard_navigation"),
+                ReplyMessage = Loc.GetRaw("reply_navigation")
             };
 
             // Боевой — отдельный звук, накладывает баф, тратит выносливость
             Configs[HornSignalType.Alarm] = new HornSignalConfig
             {
-                Name = "Боевой сигнал",
+                Name = Loc.GetRaw("signal_alarm_name"),
                 Radius = MyMod.AlarmRadius.Value,
                 Cooldown = MyMod.AlarmCooldown.Value,
                 DurabilityCost = MyMod.AlarmDurabilityCost.Value,
@@ -62,8 +62,8 @@ namespace MyCoolMod
                 AffectsAllies = true,
                 EnemyScareRadius = MyMod.AlarmScareRadius.Value,
                 Emote = "challenge",
-                ActivateMessage = "БОЕВОЙ СИГНАЛ!",
-                HeardMessage = "Боевой сигнал! ({0}м)",
+                ActivateMessage = Loc.GetRaw("activate_alarm"),
+                HeardMessage = Loc.GetRaw("heard_alarm"),
                 ReplyMessage = null
             };
         }

@@ -136,14 +136,13 @@ namespace MyCoolMod
             m_adrenalineModifier = MyMod.AlarmAdrenalineGainBonus.Value;
             m_ttl = MyMod.AlarmBuffDuration.Value;
 
-            // Name and tooltip are hardcoded in Russian here instead of going through Loc.
-            m_name = "Боевой рог";
+            m_name = Loc.GetRaw("buff_name");
             m_tooltip =
-                "Воинский дух наполняет тебя!\n" +
-                $"+{MyMod.AlarmStaminaRegenBonus.Value * 100f:F0}% реген выносливости\n" +
-                $"-{MyMod.AlarmStaminaDrainReduction.Value * 100f:F0}% расход выносливости\n" +
-                $"+{MyMod.AlarmAdrenalineInstant.Value:F0} адреналин мгновенно\n" +
-                $"+{MyMod.AlarmAdrenalineGainBonus.Value * 100f:F0}% набор адреналина";
+                Loc.GetRaw("buff_tooltip_header") +
+                Loc.Get("buff_tooltip_stamina_regen", MyMod.AlarmStaminaRegenBonus.Value * 100f) +
+                Loc.Get("buff_tooltip_stamina_drain", MyMod.AlarmStaminaDrainReduction.Value * 100f) +
+                Loc.Get("buff_tooltip_adrenaline_instant", MyMod.AlarmAdrenalineInstant.Value) +
+                Loc.Get("buff_tooltip_adrenaline_gain", MyMod.AlarmAdrenalineGainBonus.Value * 100f);
 
             m_icon = MyMod.HornBuffIcon;
 
