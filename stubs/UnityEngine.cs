@@ -141,7 +141,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object o && this == o;
         public override int GetHashCode() => base.GetHashCode();
-        public static implicit operator bool(Object o) => o != null;
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
             EngineLoop.Clone(original, parent, null, null);
@@ -352,10 +351,9 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect };
+            new Sprite { texture = texture };
     }
 
     public struct LayerMask

@@ -14,8 +14,8 @@ namespace MyCoolMod.Tests
 {
     /// <summary>
     /// Starts the game once per run (a second load would patch twice), with a config file that turns
-    /// DebugLogging on; each test then gets a new world, the config's start values, and time enough
-    /// for every cooldown to pass.
+    /// DebugLogging on; each test then gets the config's start values, a new world (which ends the
+    /// last one's coroutines) and time enough for every cooldown to pass.
     /// </summary>
     public abstract class Host : IDisposable
     {
@@ -49,9 +49,9 @@ namespace MyCoolMod.Tests
         {
             foreach (var v in startValues) Entry(v.Key).SetValue(v.Key.GetValue(null), v.Value);
             PlayerPrefs.SetString("language", "English");
-            EngineLoop.Frame(1000f);
             Console.SetOut(output);
             player = GameStartup.LoadWorld();
+            EngineLoop.Frame(1000f);
             Output();
         }
 

@@ -147,7 +147,6 @@ namespace MyCoolMod.Tests
             Assert.Equal(1200f, Field(sound, "cutoff"));
             Assert.Equal(1500f, Field(Sounds(text, "HeimdallHornShadow").Single(), "cutoff"));
 
-            Physics.AddBox(new Vector3(0f, 1f, 40f), new Vector3(10f, 10f, 2f), "character");
             Physics.ClearBoxes();
             Physics.AddBox(new Vector3(0f, 1f, 40f), new Vector3(10f, 10f, 2f), "character");
             Heard(Ahead80, TowardPlayer, HornSignalType.Navigation);
