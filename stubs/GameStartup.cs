@@ -98,8 +98,10 @@ public static class GameStartup
     public static void OtherPlayerHorn(float metres, int signalType, bool reply)
     {
         var self = Player.m_localPlayer.transform;
-        Vector3 position = self.position + self.forward * metres + Vector3.up * 1.8f;
-        ZRoutedRpc.instance.HandleRoutedRPC(nextPeerId + 100, "HornOfHeimdall_Signal",
-            position, -self.forward, signalType, reply);
+        OtherPlayerHorn(self.position + self.forward * metres + Vector3.up * 1.8f, -self.forward, signalType, reply);
     }
+
+    /// <summary>Another player's horn call, from a position and facing a direction.</summary>
+    public static void OtherPlayerHorn(Vector3 position, Vector3 forward, int signalType, bool reply) =>
+        ZRoutedRpc.instance.HandleRoutedRPC(nextPeerId + 100, "HornOfHeimdall_Signal", position, forward, signalType, reply);
 }

@@ -142,9 +142,9 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o && this == o;
         public override int GetHashCode() => base.GetHashCode();
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object =>
+        public static GameObject Instantiate(GameObject original, Transform parent) =>
             EngineLoop.Clone(original, parent, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) =>
             EngineLoop.Clone(original, null, position, rotation);
 
         /// <summary>Takes effect at the end of the frame in which the delay has passed.</summary>
@@ -496,15 +496,14 @@ namespace UnityEngine
         /// Copies an object with its components, field by field, and its children. Serializable
         /// plain classes in fields are copied too; references to other objects are kept.
         /// </summary>
-        internal static T Clone<T>(T original, Transform parent, Vector3? position, Quaternion? rotation) where T : Object
+        internal static GameObject Clone(GameObject original, Transform parent, Vector3? position, Quaternion? rotation)
         {
-            var source = original as GameObject ?? (original as Component)?.gameObject;
-            var copy = CloneGameObject(source, parent);
-            copy.name = source.name + "(Clone)";
+            var copy = CloneGameObject(original, parent);
+            copy.name = original.name + "(Clone)";
             if (position.HasValue) copy.transform.position = position.Value;
             if (rotation.HasValue) copy.transform.rotation = rotation.Value;
             if (copy.activeInHierarchy) copy.WakeAll();
-            return original is GameObject ? copy as T : copy.components[source.components.IndexOf((Component)(Object)original)] as T;
+            return copy;
         }
 
         private static GameObject CloneGameObject(GameObject source, Transform parent)

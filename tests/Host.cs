@@ -73,7 +73,7 @@ namespace MyCoolMod.Tests
 
         /// <summary>Another player's horn call, from a position, as it arrives from their peer.</summary>
         protected static void Heard(Vector3 position, Vector3 forward, HornSignalType type, bool reply = false) =>
-            ZRoutedRpc.instance.HandleRoutedRPC(99L, "HornOfHeimdall_Signal", position, forward, (int)type, reply);
+            GameStartup.OtherPlayerHorn(position, forward, (int)type, reply);
 
         protected ItemDrop.ItemData Horn => player.GetCurrentWeapon();
 

@@ -43,9 +43,10 @@ namespace MyCoolMod.Tests
             Assert.Contains("[Рог Хеймдалля] attach(Clone) pos=", StartOutput);
             Assert.Contains("[Рог Хеймдалля]   tankard_model(Clone) pos=", StartOutput);
 
-            Wait(0.1f);
-            var visual = (GameObject)AccessTools.Field(typeof(VisEquipment), "m_rightItemInstance")
+            GameObject Visual() => (GameObject)AccessTools.Field(typeof(VisEquipment), "m_rightItemInstance")
                 .GetValue(player.GetComponent<VisEquipment>());
+            Wait(0.1f);
+            var visual = Visual();
             Assert.Equal(0.05f, visual.transform.localPosition.z);
             Assert.Equal(new Vector3(-10f, 0f, -100f), visual.transform.localRotation.eulerAngles);
             Assert.Equal(90f, visual.transform.GetChild(0).localRotation.eulerAngles.z);
@@ -53,9 +54,7 @@ namespace MyCoolMod.Tests
 
             player.EquipItem(ObjectDB.instance.GetItemPrefab("Club").GetComponent<ItemDrop>().m_itemData.Clone());
             Wait(0.1f);
-            visual = (GameObject)AccessTools.Field(typeof(VisEquipment), "m_rightItemInstance")
-                .GetValue(player.GetComponent<VisEquipment>());
-            Assert.Equal(Vector3.zero, visual.transform.localRotation.eulerAngles);
+            Assert.Equal(Vector3.zero, Visual().transform.localRotation.eulerAngles);
         }
 
         [Fact]
