@@ -91,14 +91,9 @@ public class StatusEffect : ScriptableObject
     public string m_tooltip = "";
     public Sprite m_icon;
     public float m_ttl;
-    protected Character m_character;
     private float m_startTime;
 
-    public virtual void Setup(Character character)
-    {
-        m_character = character;
-        m_startTime = Time.time;
-    }
+    public virtual void Setup(Character character) => m_startTime = Time.time;
 
     public bool IsDone() => m_ttl > 0f && Time.time - m_startTime >= m_ttl;
 }

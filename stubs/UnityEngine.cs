@@ -519,7 +519,6 @@ namespace UnityEngine
                 for (var type = component.GetType(); type != typeof(Component); type = type.BaseType)
                     foreach (var field in type.GetFields(Members | BindingFlags.DeclaredOnly))
                         field.SetValue(c, CopyValue(field.GetValue(component)));
-                c.awoken = false;
                 c.Attach(copy);
                 copy.components.Add(c);
             }
