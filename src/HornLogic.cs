@@ -158,9 +158,9 @@ namespace MyCoolMod
 
             HornSignalConfig config = HornSignalRegistry.GetConfig((HornSignalType)signalTypeInt);
             float dist = Vector3.Distance(hornPos, localPlayer.transform.position);
-            // Within 3 m is treated as the player's own horn, so the sender gets no "heard" prompt
+            // A call from this peer is the player's own horn, so the sender gets no "heard" prompt
             // and no second buff attempt.
-            bool isOwn = dist < 3f;
+            bool isOwn = sender == ZNet.GetUID();
 
             // Sound plays for every receiver whatever the distance; only the message and buff are
             // limited to the radius.

@@ -274,7 +274,7 @@ namespace MyCoolMod
             src.rolloffMode = AudioRolloffMode.Linear;
             src.spread = 120f;
             src.dopplerLevel = 0f;
-            src.volume = ctx.directionMul * 0.4f;
+            src.volume = ctx.directionMul * 0.4f * MyMod.MasterVolume.Value;
             src.pitch = 0.92f;
             AudioLowPassFilter lp = go.AddComponent<AudioLowPassFilter>();
             lp.cutoffFrequency = 1500f;

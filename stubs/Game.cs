@@ -162,7 +162,7 @@ public class ZRoutedRpc
 {
     public const long Everybody = 0L;
     public static ZRoutedRpc instance;
-    private readonly long m_id;
+    internal readonly long m_id;
     private readonly Dictionary<string, Delegate> m_functions = new Dictionary<string, Delegate>();
 
     public ZRoutedRpc(long id)
@@ -188,6 +188,12 @@ public class ZRoutedRpc
         parameters.CopyTo(args, 1);
         f.DynamicInvoke(args);
     }
+}
+
+/// <summary>The network: this peer's id, the sender id its routed calls carry.</summary>
+public class ZNet
+{
+    public static long GetUID() => ZRoutedRpc.instance.m_id;
 }
 
 /// <summary>The item database: the game's items, and the ones added to it.</summary>

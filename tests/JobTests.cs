@@ -146,6 +146,9 @@ namespace MyCoolMod.Tests
             GameStartup.OtherPlayerHorn(20f, (int)HornSignalType.Alarm, false);
             Assert.Contains("[TopLeft] Battle alarm! (20m)", Output());
             Assert.NotNull(Buff);
+
+            GameStartup.OtherPlayerHorn(2f, (int)HornSignalType.Navigation, false);
+            Assert.Contains("[TopLeft] A horn call! (3m) [Press G to reply]", Output());
         }
 
         [Fact]
