@@ -188,15 +188,15 @@ namespace MyCoolMod
                     float t = Mathf.Clamp01((ctx.distance - fStart) / (fEnd - fStart));
                     // Squaring t keeps the high end longer: at 100 m t = 0.5 gives about 10700 Hz,
                     // not the linear midpoint of 7400 Hz.
-                    float cutoff01 = Mathf.Lerp(14000f, 800f, t * t);
+                    float cutoff = Mathf.Lerp(14000f, 800f, t * t);
 
                     if (ctx.obstructed)
-                        cutoff01 = Mathf.Min(cutoff01, MyMod.IsSimulation ? 1200f : 1800f);
+                        cutoff = Mathf.Min(cutoff, MyMod.IsSimulation ? 1200f : 1800f);
 
-                    cutoff01 *= ctx.weatherCutoffMul;
+                    cutoff *= ctx.weatherCutoffMul;
                     // Floor of 500 Hz keeps distant obstructed horns audible after weather
                     // scaling.
-                    lpf.cutoffFrequency = Mathf.Max(cutoff01, 500f);
+                    lpf.cutoffFrequency = Mathf.Max(cutoff, 500f);
                 }
                 lpf.lowpassResonanceQ = 1f;
             }
@@ -291,14 +291,14 @@ namespace MyCoolMod
             float animalCap = MyMod.AlarmScareRadius.Value;
             // The outer cutoff is the larger of the two radii so both groups are visited in a
             // single pass.
-            float enemyCap = Mathf.Max(enemyRadius, animalCap);
+            float searchRadius = Mathf.Max(enemyRadius, animalCap);
 
             int animalsScared = 0, enemiesAlerted = 0;
             foreach (BaseAI ai in BaseAI.GetAllInstances())
             {
                 if (ai == null) continue;
                 float dist = Vector3.Distance(pos, ai.transform.position);
-                if (dist > enemyCap) continue;
+                if (dist > searchRadius) continue;
 
                 try
                 {
@@ -351,9 +351,9 @@ namespace MyCoolMod
             var env        = EnvMan.instance.GetCurrentEnvironment();
             if (env != null)
             {
-                string n = env.m_name.ToLower();
+                string envName = env.m_name.ToLower();
                 // The current environment is matched by name substring, case-insensitively.
-                stormy   = n.Contains("rain") || n.Contains("thunder") || n.Contains("storm");
+                stormy   = envName.Contains("rain") || envName.Contains("thunder") || envName.Contains("storm");
             }
 
             float mul = 1f;
