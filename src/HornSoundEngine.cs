@@ -62,7 +62,7 @@ namespace MyCoolMod
                 // Any Default or terrain collider between horn and listener marks the sound
                 // obstructed; the ray length is the exact distance, so objects past the listener
                 // don't count.
-                obstructed = Physics.Raycast(hornPos, toPlayer.normalized, distance, mask);
+                obstructed = Physics.Raycast(hornPos, toPlayer, distance, mask);
             }
 
             float headMul = 1f;
@@ -333,11 +333,11 @@ namespace MyCoolMod
                 catch (Exception ex)
                 {
                     // A failure on one creature is logged and the loop continues with the rest.
-                    UnityEngine.Debug.LogWarning($"[Рог Хеймдалля] Ошибка: {ex.Message}");
+                    Debug.LogWarning($"[Рог Хеймдалля] Ошибка: {ex.Message}");
                 }
             }
-            UnityEngine.Debug.Log($"[Рог Хеймдалля] Боевой сигнал: {enemiesAlerted} врагов встревожено, " +
-                                  $"{animalsScared} животных напугано.");
+            Debug.Log($"[Рог Хеймдалля] Боевой сигнал: {enemiesAlerted} врагов встревожено, " +
+                      $"{animalsScared} животных напугано.");
         }
 
         // ─── Погода ─────────────────────────────────────────
