@@ -162,8 +162,8 @@ namespace MyCoolMod
             // and no second buff attempt.
             bool isOwn = sender == ZNet.GetUID();
 
-            // Sound plays for every receiver whatever the distance; only the message and buff are
-            // limited to the radius.
+            // Every receiver hands the sound to HornSoundEngine, which applies its own range; here
+            // only the message and buff are limited to the radius.
             HornSoundEngine.Play(hornPos, hornForward, (HornSignalType)signalTypeInt, isReply);
 
             if (!isOwn && config.ApplyBuff && dist <= config.Radius)

@@ -1,11 +1,11 @@
 namespace MyCoolMod
 {
     // Конфигурация одного типа сигнала
+    /// <summary>
+    /// One config per signal type, rebuilt from the mod config on every world load.
+    /// </summary>
     public class HornSignalConfig
     {
-        /// <summary>
-        /// One config per signal type, rebuilt from the mod config on every world load.
-        /// </summary>
         public string Name;              // Название сигнала
         public float Radius;             // Радиус на который сигнал охватывает
         public float Cooldown;           // Кулдаун в секундах
@@ -21,8 +21,8 @@ namespace MyCoolMod
         public bool ApplyBuff;           // Накладывать ли баф
 
         /// <summary>
-        /// AffectsEnemies, AffectsAllies and EnemyScareRadius are set per signal but are not read
-        /// in HornLogic.
+        /// AffectsEnemies and EnemyScareRadius are read by HornSoundEngine; AffectsAllies is set
+        /// per signal but not read.
         /// </summary>
         public bool AffectsEnemies;      // Распространяется ли на врагов
         public bool AffectsAllies;       // Распространяется ли на союзников

@@ -125,8 +125,8 @@ namespace MyCoolMod
                 GameCamera.instance.StartCoroutine(PlayAcousticShadow(ctx, delay));
             }
 
-            // Creature alerting runs even when the local listener is out of range, because the
-            // early return happens only when the listener is outside the radius.
+            // Creatures are alerted only by clients whose listener is in range, because farther
+            // listeners returned above.
             if (config.AffectsEnemies && config.EnemyScareRadius > 0f)
                 AffectNearbyCreatures(hornPos, config.EnemyScareRadius);
         }
