@@ -2,8 +2,6 @@ using System.IO;
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
-using Jotunn.Entities;
-using Jotunn.Managers;
 using UnityEngine;
 
 namespace MyCoolMod
